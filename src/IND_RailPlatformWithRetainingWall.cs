@@ -16,8 +16,8 @@ namespace Subassembly
 	static System.Reflection.MethodInfo _GetOutputParametersMethod;
 	
 	/// <summary>
-	/// Runs once per AppDomain. If the library exists but the template is missing, it returns
-	/// before loading, so the fields stay null and every forwarding method will throw.
+	/// Runs once per AppDomain. If the library exists but the template is missing, the existing
+	/// library is loaded as it is.
 	/// </summary>
 	static IND_RailPlatformWithRetainingWall() 
 	{
@@ -56,8 +56,7 @@ namespace Subassembly
 		}
 		else
 		{
-			//Proxy DLL exists but there is no template file, return directly.
-			return;
+			//Proxy DLL exists but there is no template file, load the existing one.
 		}
 		
 		if (update == true)
@@ -94,14 +93,12 @@ namespace Subassembly
 	
 	private static void InitializeMethods(string dllFile)
 	{
-		// Any failure here is swallowed and leaves the fields null, so callers will get a
-		// NullReferenceException instead of the load error.
+		// Any failure here is thrown on with its cause, out of the static constructor.
 		try
 		{
 			System.Reflection.Assembly dll = System.Reflection.Assembly.LoadFrom(dllFile);
 			
-			// Passing true throws if the type is absent; that exception is then swallowed by the
-			// catch below.
+			// Passing true throws if the type is absent.
 			Type type = dll.GetType("Autodesk.SubassemblyComposer.CivilRuntime.IND_RailPlatformWithRetainingWall", true);
 
 			_DrawMethod = type.GetMethod("Draw");
@@ -112,8 +109,9 @@ namespace Subassembly
 			
 			_subassemblyProxy = Activator.CreateInstance(type);
 		}
-		catch (System.Exception)
+		catch (System.Exception e)
 		{
+			throw new System.ApplicationException("Failed to load assembly " + dllFile + "!", e);
 		}
 	}
 	
@@ -131,7 +129,7 @@ namespace Subassembly
 			//Compile failed. Throw exception to tell the caller.
 			if (result.Errors.HasErrors)
 			{
-				throw new System.ApplicationException("Failed to compile assembly from source!" + result.Errors.ToString());
+				throw new System.ApplicationException("Failed to compile assembly from source!" + Environment.NewLine + string.Join(Environment.NewLine, System.Linq.Enumerable.Cast<System.CodeDom.Compiler.CompilerError>(result.Errors)));
 			}
 		}
 	}

@@ -65,7 +65,7 @@ namespace Subassembly.Tests
 		}
 
 		[Fact]
-		public void LaterRunsKeepTheProxyUntilTheTemplateIsNewer()
+		public void LaterRunsKeepTheProxyUntilTheTemplateIsNewerOrGone()
 		{
 			Run();
 			byte[] built = System.IO.File.ReadAllBytes(Proxy);
@@ -78,6 +78,11 @@ namespace Subassembly.Tests
 			Assert.Contains("Draw" + Values, output);
 
 			ChangeTemplate("\"Draw ", "\"Drawn ");
+			(code, output) = Run();
+			Assert.Equal(0, code);
+			Assert.Contains("Drawn" + Values, output);
+
+			System.IO.File.Delete(Template);
 			(code, output) = Run();
 			Assert.Equal(0, code);
 			Assert.Contains("Drawn" + Values, output);
