@@ -121,10 +121,10 @@ namespace Subassembly
 		System.CodeDom.Compiler.CompilerParameters cpar = new System.CodeDom.Compiler.CompilerParameters(assembliesReferenced, outputDLLPath, true);
 
 		cpar.GenerateExecutable = false;
-		using (Microsoft.CSharp.CSharpCodeProvider bcsc = new Microsoft.CSharp.CSharpCodeProvider())
+		using (Microsoft.CSharp.CSharpCodeProvider codeProvider = new Microsoft.CSharp.CSharpCodeProvider())
 		{
 			
-			System.CodeDom.Compiler.CompilerResults result = bcsc.CompileAssemblyFromSource(cpar, sourceCodes);
+			System.CodeDom.Compiler.CompilerResults result = codeProvider.CompileAssemblyFromSource(cpar, sourceCodes);
 			
 			//Compile failed. Throw exception to tell the caller.
 			if (result.Errors.HasErrors)
